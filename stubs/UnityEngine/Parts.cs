@@ -18,6 +18,8 @@ namespace UnityEngine
 
         public static float Distance(Vector2 a, Vector2 b) => Vector3.Distance(a, b);
 
+        public override string ToString() => $"({x}, {y})";
+
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator *(Vector2 a, float f) => new Vector2(a.x * f, a.y * f);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
@@ -33,6 +35,8 @@ namespace UnityEngine
         public Vector3 normalized => length > 1e-5f ? this * (1 / length) : zero;
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).length;
+
+        public override string ToString() => $"({x}, {y}, {z})";
 
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
