@@ -30,8 +30,10 @@ while (!Engine.QuitCalled && (line = Console.ReadLine()) != null)
     }
     else
     {
-        int frames = words.Length > 0 && int.TryParse(words[0], out int n) ? n : 1;
-        var held = words.Skip(words.Length > 0 && int.TryParse(words[0], out _) ? 1 : 0).ToArray();
+        int frames = 1;
+        bool counted = words.Length > 0 && int.TryParse(words[0], out frames);
+        var held = words.Skip(counted ? 1 : 0).ToArray();
+        if (!counted) frames = 1;
         if (frames < 1 || held.Any(k => !keys.Contains(k)))
         {
             Console.WriteLine(usage);
