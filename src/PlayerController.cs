@@ -73,6 +73,7 @@ public class PlayerController : MonoBehaviour
         if (Input.GetButtonDown("attack")
             && currentState != PlayerState.attack
             && currentState != PlayerState.interact
+            && currentState != PlayerState.stagger
         )
         {
             StartCoroutine(AttackCo());
@@ -119,7 +120,7 @@ public class PlayerController : MonoBehaviour
     private void MovePlayer() {
         // Input is normalized so diagonal movement is no faster than straight movement.
         playerRigidbody.MovePosition(
-        transform.position + change.normalized * walkingSpeed * Time.fixedDeltaTime
+        transform.position + change.normalized * walkingSpeed * Time.deltaTime
         );
     }
 

@@ -108,6 +108,12 @@ public class GameTests
         Assert.Equal(1, Vector3.Distance(new Vector3(9, -1, 0), player.transform.position), 3);
         Assert.Equal(-1, player.GetComponent<Animator>().GetFloat("moveX"));
         Assert.Equal(1, player.GetComponent<Animator>().GetFloat("moveY"));
+
+        float x = player.transform.position.x;
+        Time.deltaTime = .01f;
+        try { Play(20, "right"); }
+        finally { Time.deltaTime = .02f; }
+        Assert.Equal(x + 1, player.transform.position.x, 3);
     }
 
     [Fact]
@@ -264,6 +270,7 @@ public class GameTests
         var at = player.transform.position;
         Play(30, "attack", "right");
         Assert.Equal(at, player.transform.position);
+        Assert.Equal(PlayerState.stagger, player.currentState);
 
         Enemy("Log").gameObject.SetActive(false);
         menu.respawnPlayer();
