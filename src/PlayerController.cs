@@ -229,7 +229,7 @@ public class PlayerController : MonoBehaviour
             )
             {
                 Debug.Log("MaxDamageIncresed");
-                currentDamage.runtimeValue += (float)1;
+                currentDamage.runtimeValue += 1;
                 newStatPoints -= 1;
                 improveStats(newStatPoints);
             }
