@@ -112,7 +112,7 @@ public class GameTests
         float x = player.transform.position.x;
         Time.deltaTime = .01f;
         try { Play(20, "right"); }
-        finally { Time.deltaTime = .02f; }
+        finally { Time.deltaTime = Time.fixedDeltaTime; }
         Assert.Equal(x + 1, player.transform.position.x, 3);
     }
 

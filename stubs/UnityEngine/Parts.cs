@@ -112,7 +112,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float deltaTime { get; set; } = 0.02f;
+        public static float deltaTime { get; set; } = fixedDeltaTime;
         public static float fixedDeltaTime => 0.02f;
     }
 
