@@ -6,8 +6,8 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Each job runs through the scenes that the start builds, driven by held keys as the start
-/// drives them; the results are read off the scene's objects and value assets.</summary>
+/// <summary>Each test plays through the scenes that the example builds, driven by held keys as the
+/// example drives them; the results are read off the scene's objects and value assets.</summary>
 public class GameTests
 {
     PlayerController player;

@@ -1,6 +1,6 @@
 // A plain stand-in for the Unity engine, not the engine: the host's part. It keeps the current
-// scene's objects, builds scenes with the builders that the start registers, and runs one frame at a
-// time with the keys that the start holds down.
+// scene's objects, builds scenes with the builders that the example registers, and runs one frame
+// at a time with the keys that the example holds down.
 using System;
 using System.Collections;
 using System.Collections.Generic;

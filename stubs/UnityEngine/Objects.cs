@@ -1,5 +1,5 @@
 // A plain stand-in for the Unity engine, not the engine: objects, components and behaviours of the
-// scene, with only the members that the game's scripts and the start call.
+// scene, with only the members that the game's scripts and the example call.
 using System;
 using System.Collections;
 using System.Collections.Generic;

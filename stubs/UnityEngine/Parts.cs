@@ -1,5 +1,5 @@
 // A plain stand-in for the Unity engine, not the engine: physics, maths, input, time, sound, UI and
-// scene loading, with only the members that the game's scripts and the start call. It renders
+// scene loading, with only the members that the game's scripts and the example call. It renders
 // nothing and plays no sound: a sound or a log message is a line on the console.
 using System;
 using System.Collections.Generic;
@@ -95,7 +95,7 @@ namespace UnityEngine
 
     public enum KeyCode { E, Escape }
 
-    /// <summary>Reads the keys that the start holds: left, right, up, down, attack, e, escape.</summary>
+    /// <summary>Reads the keys that the example holds: left, right, up, down, attack, e, escape.</summary>
     public static class Input
     {
         public static float GetAxisRaw(string axis) =>
